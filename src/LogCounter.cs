@@ -10,7 +10,6 @@ namespace SNIChecker
         static long _logs;
         static long _skipped;
         static long _cantTell;
-        static long _actualLogCount;
         static long _compatible;
         static long _sniNonIE;
         static long _noSNIIE;
@@ -62,14 +61,9 @@ namespace SNIChecker
         {
             get
             {
-                // Cached on first read. A zero result is recomputed each time, while any nonzero
-                // value stays fixed even if the counters change later.
-                if (_actualLogCount == 0)
-                {
-                    _actualLogCount = _logs - _skipped - _cantTell;
-                }
-
-                return _actualLogCount;
+                // Recomputed on every read, so a percentage taken after the counters have grown
+                // uses the new base.
+                return _logs - _skipped - _cantTell;
             }
         }
 

@@ -51,6 +51,18 @@ namespace SNIChecker.Tests
         }
 
         [Fact]
+        public void PercentageTakenAfterTheCountersGrewUsesTheNewBase()
+        {
+            LogCounter.Logs += 10;
+            long count = LogCounter.Logs - LogCounter.Skipped - LogCounter.CantTell;
+            Assert.Equal(100d, LogCounter.GetLogPercentage(count));
+
+            LogCounter.Logs += count;
+
+            Assert.Equal(50d, LogCounter.GetLogPercentage(count));
+        }
+
+        [Fact]
         public void RowsAreReadByTheLatestFieldsHeader()
         {
             string folder = Tool.NewFolder();
