@@ -146,6 +146,17 @@ namespace SNIChecker
             {
                 List<string> sites = new List<string>();
 
+                // A null site name stands for every site: the log path of each one is listed.
+                if (siteName == null)
+                {
+                    object serverManager = GetServerManager();
+                    foreach (object siteObject in serverManager.GetType().GetProperty("Sites").GetValue(serverManager, null) as IEnumerable)
+                    {
+                        sites.AddRange(GetSiteLogPaths(siteObject.GetType().GetProperty("Name").GetValue(siteObject, null) as string));
+                    }
+                    return sites;
+                }
+
                 // Joins the site's log directory, with environment variables expanded, and W3SVC
                 // plus the site Id; for a site with Id 3 the folder ends in \W3SVC3.
                 String logPath = Environment.ExpandEnvironmentVariables(GetLogDirectory(siteName))

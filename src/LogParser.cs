@@ -116,7 +116,7 @@ namespace SNIChecker
             // create a list of files to parse
             List<string> filesToParse = new List<string>();
 
-            // With neither sites nor files given, IIS logs for the null site are used; without
+            // With neither sites nor files given, the logs of every IIS site are used; without
             // IIS, Files is set to the current directory and handled by the last block below.
             if (SNIChecker.Sites == null && SNIChecker.Files == null)
             {

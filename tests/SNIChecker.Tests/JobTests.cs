@@ -78,6 +78,12 @@ namespace SNIChecker.Tests
         }
 
         [Fact]
+        public void SiteWithoutIisEndsTheRun()
+        {
+            Assert.Contains("You could use -sites parameter only when you run the tool on IIS server.", Tool.Run(Tool.NewFolder(), "-site:Main"));
+        }
+
+        [Fact]
         public void ProgressIsPrintedEvery500Rows()
         {
             string folder = Tool.NewFolder();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -40,11 +41,15 @@ namespace SNIChecker.Tests
             return "Total requests in log(s)                       : " + count;
         }
 
-        /// <summary>Standard output and error of one run in the given folder.</summary>
+        /// <summary>Standard output and error of one run of SNIChecker.exe in the given folder.</summary>
         public static string Run(string folder, params string[] args)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SNIChecker.exe");
-            var start = new ProcessStartInfo("mono", String.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a + "\"")))
+            return Execute(folder, "mono", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SNIChecker.exe") }.Concat(args));
+        }
+
+        public static string Execute(string folder, string program, IEnumerable<string> args)
+        {
+            var start = new ProcessStartInfo(program, String.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
                 WorkingDirectory = folder,
                 UseShellExecute = false,
