@@ -51,8 +51,10 @@ namespace SNIChecker
         public static bool IsIISInstalled()
         {
             // IIS counts as installed when this registry key exists; its values are not read.
-            RegistryKey iisKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
-            return iisKey == null ? false : true;
+            using (RegistryKey iisKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp"))
+            {
+                return iisKey == null ? false : true;
+            }
         }
 
         /// <summary>
@@ -76,31 +78,33 @@ namespace SNIChecker
             try
             {
                 object serverManager = GetServerManager();
-
-                Type serverManagerType = serverManager.GetType();
-
-                PropertyInfo pi = serverManagerType.GetProperty("Sites");
-
-                IEnumerable siteObjectCollection = pi.GetValue(serverManager, null) as IEnumerable;
-
-                foreach (object siteObject in siteObjectCollection)
+                using (serverManager as IDisposable)
                 {
-                    Type siteObjectType = siteObject.GetType();
-                    // An empty or null name never matches, so the loop ends and null is returned.
-                    if (!String.IsNullOrEmpty(siteName))
-                    {
-                        PropertyInfo pinamestr = siteObjectType.GetProperty("Name");
-                        string sSite = pinamestr.GetValue(siteObject, null) as string;
-                        // Site names are matched ignoring case; the first match wins.
-                        if (siteName.Equals(sSite, StringComparison.OrdinalIgnoreCase))
-                        {
-                            Object logObject = siteObjectType.GetProperty("LogFile").GetValue(siteObject, null);
+                    Type serverManagerType = serverManager.GetType();
 
-                            return logObject.GetType().GetProperty("Directory").GetValue(logObject, null) as string;
+                    PropertyInfo pi = serverManagerType.GetProperty("Sites");
+
+                    IEnumerable siteObjectCollection = pi.GetValue(serverManager, null) as IEnumerable;
+
+                    foreach (object siteObject in siteObjectCollection)
+                    {
+                        Type siteObjectType = siteObject.GetType();
+                        // An empty or null name never matches, so the loop ends and null is returned.
+                        if (!String.IsNullOrEmpty(siteName))
+                        {
+                            PropertyInfo pinamestr = siteObjectType.GetProperty("Name");
+                            string sSite = pinamestr.GetValue(siteObject, null) as string;
+                            // Site names are matched ignoring case; the first match wins.
+                            if (siteName.Equals(sSite, StringComparison.OrdinalIgnoreCase))
+                            {
+                                Object logObject = siteObjectType.GetProperty("LogFile").GetValue(siteObject, null);
+
+                                return logObject.GetType().GetProperty("Directory").GetValue(logObject, null) as string;
+                            }
                         }
                     }
+                    return null;
                 }
-                return null;
             }
             catch (Exception)
             {
@@ -113,27 +117,29 @@ namespace SNIChecker
             try
             {
                 object serverManager = GetServerManager();
-
-                Type serverManagerType = serverManager.GetType();
-
-                PropertyInfo siteCollection = serverManagerType.GetProperty("Sites");
-
-                IEnumerable siteObjectCollection = siteCollection.GetValue(serverManager, null) as IEnumerable;
-
-                foreach (object siteObject in siteObjectCollection)
+                using (serverManager as IDisposable)
                 {
-                    Type siteObjectType = siteObject.GetType();
-                    if (!String.IsNullOrEmpty(siteName))
+                    Type serverManagerType = serverManager.GetType();
+
+                    PropertyInfo siteCollection = serverManagerType.GetProperty("Sites");
+
+                    IEnumerable siteObjectCollection = siteCollection.GetValue(serverManager, null) as IEnumerable;
+
+                    foreach (object siteObject in siteObjectCollection)
                     {
-                        PropertyInfo pinamestr = siteObjectType.GetProperty("Name");
-                        string sSite = pinamestr.GetValue(siteObject, null) as string;
-                        if (siteName.Equals(sSite, StringComparison.OrdinalIgnoreCase))
+                        Type siteObjectType = siteObject.GetType();
+                        if (!String.IsNullOrEmpty(siteName))
                         {
-                            return siteObjectType.GetProperty("Id").GetValue(siteObject, null).ToString();
+                            PropertyInfo pinamestr = siteObjectType.GetProperty("Name");
+                            string sSite = pinamestr.GetValue(siteObject, null) as string;
+                            if (siteName.Equals(sSite, StringComparison.OrdinalIgnoreCase))
+                            {
+                                return siteObjectType.GetProperty("Id").GetValue(siteObject, null).ToString();
+                            }
                         }
                     }
+                    return null;
                 }
-                return null;
             }
             catch (Exception)
             {
@@ -150,16 +156,25 @@ namespace SNIChecker
                 if (siteName == null)
                 {
                     object serverManager = GetServerManager();
-                    foreach (object siteObject in serverManager.GetType().GetProperty("Sites").GetValue(serverManager, null) as IEnumerable)
+                    using (serverManager as IDisposable)
                     {
-                        sites.AddRange(GetSiteLogPaths(siteObject.GetType().GetProperty("Name").GetValue(siteObject, null) as string));
+                        foreach (object siteObject in serverManager.GetType().GetProperty("Sites").GetValue(serverManager, null) as IEnumerable)
+                        {
+                            sites.AddRange(GetSiteLogPaths(siteObject.GetType().GetProperty("Name").GetValue(siteObject, null) as string));
+                        }
                     }
                     return sites;
                 }
 
                 // Joins the site's log directory, with environment variables expanded, and W3SVC
                 // plus the site Id; for a site with Id 3 the folder ends in \W3SVC3.
-                String logPath = Environment.ExpandEnvironmentVariables(GetLogDirectory(siteName))
+                // A name that matches no site, or an empty one, has no log directory and so no path.
+                String logDirectory = GetLogDirectory(siteName);
+                if (logDirectory == null)
+                {
+                    return sites;
+                }
+                String logPath = Environment.ExpandEnvironmentVariables(logDirectory)
                                     + String.Format("\\W3SVC{0}", GetSiteIdentifier(siteName));
 
                 sites.Add(logPath);

@@ -126,6 +126,8 @@ namespace SNIChecker
             // lock.
             lock (StopLock)
             {
+                // The row the report starts on, kept before drawing moves the cursor.
+                int baseRow = BaseRow;
                 Console.SetCursorPosition(BaseColumn, BaseRow);
                 PrintTotals();
                 Console.Write(LineBuffer);
@@ -147,7 +149,7 @@ namespace SNIChecker
                         int lineCount = Console.CursorTop;
                         // Blanks every row from the base row down to the current cursor, which
                         // removes the totals and the prompt.
-                        for (int i = BaseRow; i < lineCount; i++)
+                        for (int i = baseRow; i < lineCount; i++)
                         {
                             Console.SetCursorPosition(0, i);
                             Console.Write(ConsoleOutput.ClearBuffer);

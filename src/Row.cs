@@ -371,10 +371,15 @@ namespace SNIChecker
                         return null;
                     }
                 }
-                else
+                else if (pos == 0 || _indexes[pos] > 0)
                 {
                     // The last field runs to the end of the line.
                     _values[pos] = _line.Substring(_indexes[pos]);
+                }
+                else
+                {
+                    // The line ran out of spaces before the last field, so its value is missing.
+                    return null;
                 }
             }
 

@@ -24,7 +24,9 @@ namespace SNIChecker
 
         public static void RemoveTraceListener()
         {            
-            // Clears every listener, including the default one, and not only the one added above.
+            // Closes the trace file, then clears every listener, including the default one, and not
+            // only the one added above.
+            Trace.Close();
             Trace.Listeners.Clear();            
         }
     }

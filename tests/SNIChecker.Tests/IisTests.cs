@@ -52,6 +52,8 @@ namespace SNIChecker.Tests
         public void SiteReadsTheLogsOfTheNamedSitesOnly()
         {
             Assert.Contains(Tool.Total(3), Tool.Run(Tool.NewFolder(), "-site:main,Shop"));
+            // A name that matches no site, or an empty one, adds no logs.
+            Assert.Contains(Tool.Total(3), Tool.Run(Tool.NewFolder(), "-site:main,Nosuch,,Shop"));
         }
 
         [Fact]

@@ -78,6 +78,10 @@ namespace SNIChecker.Tests
             Assert.Equal(new[] { "/first", "/second", "/third" }, rows.Select(r => r.Url));
             Assert.Equal(new[] { "agent-one", "agent-two", "agent-three" }, rows.Select(r => r.UserAgent));
             Assert.Equal(new[] { 200, 404, 500 }, rows.Select(r => r.Status));
+
+            // A row with fewer values than the header has no value for the fields it lacks.
+            File.WriteAllLines(first, new[] { "#Fields: cs-uri-stem sc-status cs(User-Agent)", "/short 200" });
+            Assert.Equal("", LogParser.Parse(new[] { first }).Single().UserAgent);
         }
     }
 }
