@@ -20,7 +20,7 @@ namespace SNIChecker
         {
             // Counts how many times progress has been printed; it is passed to PrintLogsProcessed
             // and goes up by one every 500 rows.
-            Int32 startTime = 0;
+            Int32 rotatorIndex = 0;
             List<String> filesToParse = BuildFilesList();
 
             if (filesToParse.Count == 0)
@@ -32,8 +32,7 @@ namespace SNIChecker
                new ConsoleCancelEventHandler(ConsoleOutput.OnCtrlCPressed);
 
 
-            IEnumerable<Row> rowEnumerator = Parse(filesToParse);
-            foreach (Row row in rowEnumerator)
+            foreach (Row row in Parse(filesToParse))
             {
                 // Each row is counted and classified inside StopLock, so the Ctrl+C handler can
                 // take the same lock and never sees a row half counted.
@@ -79,8 +78,8 @@ namespace SNIChecker
                     //and as the log count grows large, it impacts performance.
                     if (LogCounter.Logs % 500 == 0)
                     {
-                        ConsoleOutput.PrintLogsProcessed(startTime);
-                        startTime++;
+                        ConsoleOutput.PrintLogsProcessed(rotatorIndex);
+                        rotatorIndex++;
                     }
                 } //lock (stopLock)
             }
@@ -129,17 +128,15 @@ namespace SNIChecker
                     SearchOption searchOption = SearchOption.AllDirectories;
 
                     // start building a list of log files
-                    foreach (string logFilePath in pathCollection)
+                    foreach (string logFolderPath in pathCollection)
                     {
-                        string logFolderPath = logFilePath;
                         // if the log folder doesn't exist, just jump to the
                         // next log
                         if (!Directory.Exists(logFolderPath))
                             continue;
                         foreach (string filePath in DirectoryUtilities.GetFiles(logFolderPath, "*.log", searchOption))
                         {
-                            string filePathItem = filePath;
-                            filesToParse.Add(filePathItem);
+                            filesToParse.Add(filePath);
                         }
                     }
                 }
@@ -169,17 +166,15 @@ namespace SNIChecker
                         SearchOption searchOption = SearchOption.AllDirectories;
 
                         // start building a list of log files
-                        foreach (string logFilePath in pathCollection)
+                        foreach (string logFolderPath in pathCollection)
                         {
-                            string logFolderPath = logFilePath;
                             // if the log folder doesn't exist, just jump to the
                             // next log
                             if (!Directory.Exists(logFolderPath))
                                 continue;
                             foreach (string filePath in DirectoryUtilities.GetFiles(logFolderPath, "*.log", searchOption))
                             {
-                                string filePathItem = filePath;
-                                filesToParse.Add(filePathItem);
+                                filesToParse.Add(filePath);
                             }
                         }
                     }
@@ -197,9 +192,8 @@ namespace SNIChecker
             {
                 // start building a list of log files, note we don't need IIS isntalled to
                 // visit this code path.
-                foreach (string userSuppliedPath in SNIChecker.Files)
+                foreach (string path in SNIChecker.Files)
                 {
-                    string path = userSuppliedPath;
                     SearchOption searchOption =
                         SNIChecker.Recurse == true ?
                         SearchOption.AllDirectories :
@@ -208,8 +202,7 @@ namespace SNIChecker
                     {
                         foreach (string filePath in DirectoryUtilities.GetFiles(path, "*.log", searchOption))
                         {
-                            string filePathItem = filePath;
-                            filesToParse.Add(filePathItem);
+                            filesToParse.Add(filePath);
                         }
                     }
                     else if (path.IndexOfAny(new char[] { '*', '?' }) != -1)
