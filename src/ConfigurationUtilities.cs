@@ -51,9 +51,9 @@ namespace SNIChecker
         public static bool IsIISInstalled()
         {
             // IIS counts as installed when this registry key exists; its values are not read.
-            using (RegistryKey iisKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp"))
+            using (RegistryKey iisKey = Registry.LocalMachine.OpenSubKey(Constants.INETSTPREGKEY))
             {
-                return iisKey == null ? false : true;
+                return iisKey != null;
             }
         }
 
@@ -82,9 +82,9 @@ namespace SNIChecker
                 {
                     Type serverManagerType = serverManager.GetType();
 
-                    PropertyInfo pi = serverManagerType.GetProperty("Sites");
+                    PropertyInfo sitesProperty = serverManagerType.GetProperty("Sites");
 
-                    IEnumerable siteObjectCollection = pi.GetValue(serverManager, null) as IEnumerable;
+                    IEnumerable siteObjectCollection = sitesProperty.GetValue(serverManager, null) as IEnumerable;
 
                     foreach (object siteObject in siteObjectCollection)
                     {
@@ -92,8 +92,8 @@ namespace SNIChecker
                         // An empty or null name never matches, so the loop ends and null is returned.
                         if (!String.IsNullOrEmpty(siteName))
                         {
-                            PropertyInfo pinamestr = siteObjectType.GetProperty("Name");
-                            string sSite = pinamestr.GetValue(siteObject, null) as string;
+                            PropertyInfo nameProperty = siteObjectType.GetProperty("Name");
+                            string sSite = nameProperty.GetValue(siteObject, null) as string;
                             // Site names are matched ignoring case; the first match wins.
                             if (siteName.Equals(sSite, StringComparison.OrdinalIgnoreCase))
                             {
@@ -121,17 +121,17 @@ namespace SNIChecker
                 {
                     Type serverManagerType = serverManager.GetType();
 
-                    PropertyInfo siteCollection = serverManagerType.GetProperty("Sites");
+                    PropertyInfo sitesProperty = serverManagerType.GetProperty("Sites");
 
-                    IEnumerable siteObjectCollection = siteCollection.GetValue(serverManager, null) as IEnumerable;
+                    IEnumerable siteObjectCollection = sitesProperty.GetValue(serverManager, null) as IEnumerable;
 
                     foreach (object siteObject in siteObjectCollection)
                     {
                         Type siteObjectType = siteObject.GetType();
                         if (!String.IsNullOrEmpty(siteName))
                         {
-                            PropertyInfo pinamestr = siteObjectType.GetProperty("Name");
-                            string sSite = pinamestr.GetValue(siteObject, null) as string;
+                            PropertyInfo nameProperty = siteObjectType.GetProperty("Name");
+                            string sSite = nameProperty.GetValue(siteObject, null) as string;
                             if (siteName.Equals(sSite, StringComparison.OrdinalIgnoreCase))
                             {
                                 return siteObjectType.GetProperty("Id").GetValue(siteObject, null).ToString();
@@ -150,7 +150,7 @@ namespace SNIChecker
         {
             try
             {
-                List<string> sites = new List<string>();
+                List<string> logPaths = new List<string>();
 
                 // A null site name stands for every site: the log path of each one is listed.
                 if (siteName == null)
@@ -160,10 +160,10 @@ namespace SNIChecker
                     {
                         foreach (object siteObject in serverManager.GetType().GetProperty("Sites").GetValue(serverManager, null) as IEnumerable)
                         {
-                            sites.AddRange(GetSiteLogPaths(siteObject.GetType().GetProperty("Name").GetValue(siteObject, null) as string));
+                            logPaths.AddRange(GetSiteLogPaths(siteObject.GetType().GetProperty("Name").GetValue(siteObject, null) as string));
                         }
                     }
-                    return sites;
+                    return logPaths;
                 }
 
                 // Joins the site's log directory, with environment variables expanded, and W3SVC
@@ -172,13 +172,13 @@ namespace SNIChecker
                 String logDirectory = GetLogDirectory(siteName);
                 if (logDirectory == null)
                 {
-                    return sites;
+                    return logPaths;
                 }
                 String logPath = Environment.ExpandEnvironmentVariables(logDirectory)
                                     + String.Format("\\W3SVC{0}", GetSiteIdentifier(siteName));
 
-                sites.Add(logPath);
-                return sites;
+                logPaths.Add(logPath);
+                return logPaths;
             }
             catch (Exception)
             {
