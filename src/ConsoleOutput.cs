@@ -152,7 +152,7 @@ namespace SNIChecker
                         for (int i = baseRow; i < lineCount; i++)
                         {
                             Console.SetCursorPosition(0, i);
-                            Console.Write(ConsoleOutput.ClearBuffer);
+                            Console.Write(ClearBuffer);
                         }
                         break;
                     }

@@ -195,7 +195,7 @@ namespace SNIChecker
                 foreach (string path in SNIChecker.Files)
                 {
                     SearchOption searchOption =
-                        SNIChecker.Recurse == true ?
+                        SNIChecker.Recurse ?
                         SearchOption.AllDirectories :
                         SearchOption.TopDirectoryOnly;
                     if (Directory.Exists(path))

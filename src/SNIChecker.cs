@@ -43,7 +43,7 @@ namespace SNIChecker {
         public static void ProcessArguments(string[] args)
         {
             // No arguments at all means help only.
-            if (args.Length.Equals(0))
+            if (args.Length == 0)
             {
                 _helpOnly = true;
             }
@@ -61,8 +61,8 @@ namespace SNIChecker {
 
                     if (m.Success)
                     {
-                        string param = m.Groups[re.GetGroupNumbers()[1]].ToString();
-                        string paramValue = m.Groups[re.GetGroupNumbers()[2]].ToString();
+                        string param = m.Groups[1].ToString();
+                        string paramValue = m.Groups[2].ToString();
 
                         if (param.Equals("logFile", StringComparison.OrdinalIgnoreCase))
                         {
